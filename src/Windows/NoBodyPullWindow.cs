@@ -1,56 +1,157 @@
-using System.Numerics;
-using Dalamud.Interface.Windowing;
 using Dalamud.Bindings.ImGui;
+using Dalamud.Interface;
+using Dalamud.Interface.Windowing;
 using NoBodyPull.Services;
+using System;
+using System.Numerics;
 
 namespace NoBodyPull.Windows;
 
+/// <summary>
+/// Settings and status window; the movement guard itself lives in MovementGuardService, this only
+/// reads its state.
+/// </summary>
 public class NoBodyPullWindow : Window, IDisposable
 {
     private readonly MovementGuardService guardService;
 
     public NoBodyPullWindow(MovementGuardService guardService)
-        : base("Boss Hitbox Dampener", ImGuiWindowFlags.AlwaysAutoResize)
+        : base("No Body Pull", ImGuiWindowFlags.None)
     {
         this.guardService = guardService;
-        // Together with AlwaysAutoResize, the window is sized to its content every frame, so saved
-        // sizes don't apply.
-        SizeCondition = ImGuiCond.Always;
+
+        SizeConstraints = new WindowSizeConstraints
+        {
+            MinimumSize = new Vector2(320, 200),
+            MaximumSize = new Vector2(500, 400),
+        };
+
+        Size = new Vector2(360, 230);
+        SizeCondition = ImGuiCond.FirstUseEver;
+        // Escape does not close this window.
+        RespectCloseHotkey = false;
     }
 
-    public void Dispose() { }
+    public void Dispose()
+    {
+    }
 
+    /// <summary>
+    /// A throw here is logged and shown in red inside the window instead of propagating out of the
+    /// draw callback.
+    /// </summary>
     public override void Draw()
     {
-        bool enabled = NoBodyPull.Config.IsEnabled;
-        // Each checkbox saves immediately, so settings persist without an explicit save step. /nbp
-        // toggle flips the same IsEnabled setting.
-        if (ImGui.Checkbox("Hitbox Dampener Enabled", ref enabled))
+        try
         {
-            NoBodyPull.Config.IsEnabled = enabled;
-            NoBodyPull.Config.Save();
+            DrawContent();
         }
+        catch (Exception ex)
+        {
+            Service.Log.Error($"[NoBodyPull] Error drawing window: {ex}");
+            ImGui.TextColored(new Vector4(1f, 0f, 0f, 1f), $"Error: {ex.Message}");
+        }
+    }
 
+    private void DrawContent()
+    {
+        var config = NoBodyPull.Config;
+
+        ImGui.PushStyleColor(ImGuiCol.Text, new Vector4(0.5f, 0.9f, 0.5f, 1.0f));
+        ImGui.Text("No Body Pull");
+        ImGui.PopStyleColor();
+        ImGui.SameLine();
+        ImGui.TextDisabled("v1.0");
+
+        ImGui.Spacing();
+        ImGui.TextWrapped("Prevents accidentally walking into boss aggro range before a pull.");
         ImGui.Separator();
-        ImGui.TextColored(new Vector4(0.5f, 0.9f, 1f, 1f), "[Tether Dampener]");
-        ImGui.TextWrapped(
-            "Prevents the server tether from dragging the player back during boss combat if they overshot the boss hitbox");
         ImGui.Spacing();
 
-        ImGui.Separator();
-        bool showChat = NoBodyPull.Config.ShowChatWarning;
-        if (ImGui.Checkbox("Show chat message on boss interference", ref showChat))
+        // ImGui.Checkbox needs a ref local; config is written and saved only on the frame the box
+        // is toggled, not every frame.
+        var isEnabled = config.IsEnabled;
+        if (ImGui.Checkbox("Plugin enabled", ref isEnabled))
         {
-            NoBodyPull.Config.ShowChatWarning = showChat;
-            NoBodyPull.Config.Save();
+            config.IsEnabled = isEnabled;
+            config.Save();
         }
 
-        ImGui.Separator();
-        bool dbg = NoBodyPull.Config.ShowDebugRings;
-        if (ImGui.Checkbox("Debug Overlay (show threat rings)", ref dbg))
+        ImGui.Spacing();
+
+        // When the data file failed to load or was missing, the guard has no radius for any enemy.
+        if (NoBodyPull.Instance.AggroData.IsLoaded)
         {
-            NoBodyPull.Config.ShowDebugRings = dbg;
-            NoBodyPull.Config.Save();
+            ImGui.TextColored(new Vector4(0.3f, 1f, 0.3f, 1f), "Aggro data: loaded");
+        }
+        else
+        {
+            ImGui.TextColored(new Vector4(1f, 0.6f, 0.2f, 1f), "Aggro data: not loaded (movement guard inactive for unknown entries)");
+        }
+
+        ImGui.Spacing();
+
+        var showChat = config.ShowChatWarning;
+        if (ImGui.Checkbox("Show chat warning when blocked", ref showChat))
+        {
+            config.ShowChatWarning = showChat;
+            config.Save();
+        }
+
+        var showRings = config.ShowDebugRings;
+        if (ImGui.Checkbox("Show aggro-ring debug overlay", ref showRings))
+        {
+            config.ShowDebugRings = showRings;
+            config.Save();
+        }
+        ImGui.SameLine();
+        ImGui.TextDisabled("(draws the ring you cannot cross)");
+
+        ImGui.Spacing();
+        ImGui.Separator();
+        ImGui.Spacing();
+
+        DrawStatus();
+    }
+
+    /// <summary>
+    /// Checks run in priority order: user disable, then outside an instance, then combat started,
+    /// and only then the guard's blocking state.
+    /// </summary>
+    private void DrawStatus()
+    {
+        var plugin = NoBodyPull.Instance;
+        var config = NoBodyPull.Config;
+
+        if (!config.IsEnabled)
+        {
+            ImGui.TextDisabled("Status: disabled by user");
+            return;
+        }
+
+        if (!plugin.IsInInstance)
+        {
+            ImGui.TextDisabled("Status: not in an instance");
+            return;
+        }
+
+        if (plugin.CombatHasStarted)
+        {
+            ImGui.TextColored(new Vector4(0.8f, 0.8f, 0.2f, 1f), "Status: combat started, guard lifted");
+            return;
+        }
+
+        if (guardService.IsCurrentlyBlocking)
+        {
+            // Shows nearest distance against the radius in use, one decimal each, e.g. "blocking
+            // (12.3 / 15.0 yalms)".
+            ImGui.TextColored(
+                new Vector4(1f, 0.3f, 0.3f, 1f),
+                $"Status: blocking ({guardService.LastNearestDistance:F1} / {guardService.LastUsedRadius:F1} yalms)");
+        }
+        else
+        {
+            ImGui.TextColored(new Vector4(0.3f, 1f, 0.3f, 1f), "Status: active, watching for approach");
         }
     }
 }
