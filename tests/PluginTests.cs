@@ -193,6 +193,11 @@ public sealed class PluginTests : IDisposable
         var walked = Run("player 0 14", "hold W", "tick 30");
         Assert.Equal(12.5f, host.Player.Position.Z, 0.11f);
         Assert.DoesNotContain("Aggro ring reached", walked);
+
+        // Turning straight from W to S, with no frame of released keys, walks away.
+        var stop = host.Player.Position.Z;
+        Run("hold S", "tick 10");
+        Assert.Equal(stop + 1f, host.Player.Position.Z, 0.01f);
     }
 
     [Theory]

@@ -47,10 +47,13 @@ public class MovementGuardService
         // The overlay lists every qualifying mob with a known radius, whatever its distance.
         currentThreats = BuildOverlayThreats();
 
+        var keysHeldBefore = physicalKeyStates.Count;
+        var keysChanged    = false;
         var movedThisFrame = false;
         foreach (var key in MovementKeys)
         {
             var raw = Service.KeyState.GetRawValue(key);
+            keysChanged |= (raw != 0) != physicalKeyStates.ContainsKey(key);
             if (raw != 0)
             {
                 physicalKeyStates[key] = raw;
@@ -84,6 +87,11 @@ public class MovementGuardService
             wasBlocking         = false;
             return;
         }
+
+        // A switch from other held keys is a new heading: it is measured from where the player now
+        // stands, as after a release, so a stale inward heading cannot block backing away.
+        if (keysChanged && keysHeldBefore > 0)
+            lastValidPosition = playerPosition;
 
         // Height is ignored, and all distances are taken on the X/Z plane.
         var lastValidCenter = new Vector2(lastValidPosition.X, lastValidPosition.Z);
@@ -133,8 +141,8 @@ public class MovementGuardService
         }
         else
         {
-            // The anchor advances only on unblocked frames, so while blocked the heading stays
-            // measured from the last allowed position.
+            // The anchor advances only on unblocked frames, so while the same keys stay blocked
+            // the heading stays measured from the last allowed position.
             lastValidPosition = playerPosition;
             IsCurrentlyBlocking = false;
             wasBlocking = false;

@@ -93,7 +93,9 @@ public class AggroRingOverlay : Window, IDisposable
                 worldCenter.Y,
                 worldCenter.Z + worldRadius * (float)Math.Sin(angle)
             );
-            Service.GameGui.WorldToScreen(worldPt, out var sp);
+            // A point behind the camera or off screen has no usable screen position.
+            if (!Service.GameGui.WorldToScreen(worldPt, out var sp))
+                return;
             screenPts[i] = sp;
         }
 
