@@ -169,7 +169,7 @@ public class MovementGuardService
         var threats = new List<(Vector2 Center, float HitboxRadius, float Distance, float AggroRadius)>();
         var playerCenter = new Vector2(playerPos.X, playerPos.Z);
 
-        foreach (var obj in (IEnumerable<IGameObject>)Service.Objects)
+        foreach (var obj in Service.Objects)
         {
             if (obj is not IBattleNpc npc || obj is IPlayerCharacter) continue;
             if (npc.OwnerId != 0xE0000000 || npc.IsDead || !npc.IsValid() || npc.ObjectKind != ObjectKind.BattleNpc || !npc.IsTargetable) continue;
@@ -201,7 +201,7 @@ public class MovementGuardService
     {
         var threats = new List<(Vector2 Center, float HitboxRadius, float AggroRadius)>();
 
-        foreach (var obj in (IEnumerable<IGameObject>)Service.Objects)
+        foreach (var obj in Service.Objects)
         {
             if (obj is not IBattleNpc npc || obj is IPlayerCharacter) continue;
             if (npc.OwnerId != 0xE0000000 || npc.IsDead || !npc.IsValid() || npc.ObjectKind != ObjectKind.BattleNpc || !npc.IsTargetable) continue;
