@@ -86,13 +86,11 @@ public sealed class NoBodyPull : IDalamudPlugin
 
         AggroData = new AggroDataService();
         // The data file sits next to the plugin assembly, not in the config directory.
-        var datPath = System.IO.Path.Join(pluginInterface.AssemblyLocation.DirectoryName, "AggroDistances.dat");
-        AggroData.LoadFromFile(datPath);
+        datFilePath = System.IO.Path.Join(pluginInterface.AssemblyLocation.DirectoryName, "AggroDistances.dat");
+        AggroData.LoadFromFile(datFilePath);
 
         guardService       = new MovementGuardService(AggroData);
         measurementService = new MeasurementService(AggroData);
-
-        datFilePath = datPath;
 
         windowSystem = new WindowSystem("NoBodyPull");
         mainWindow   = new NoBodyPullWindow(guardService);
