@@ -247,7 +247,7 @@ public sealed class NoBodyPull : IDalamudPlugin
     private static bool IsAnyCombatantInCombat()
     {
         // Local player in combat.
-        if (Service.Condition[Dalamud.Game.ClientState.Conditions.ConditionFlag.InCombat])
+        if (Service.Condition[ConditionFlag.InCombat])
             return true;
 
         // Any party member in combat.

@@ -14,7 +14,7 @@ internal static class Service
     /// before then, including objects built earlier in that constructor.
     /// </summary>
     internal static IDalamudPluginInterface PluginInterface { get; set; } = null!;
-    internal static Dalamud.Plugin.Services.IPluginLog Log { get; set; } = null!;
+    internal static IPluginLog        Log              { get; set; } = null!;
     internal static IFramework        Framework        { get; set; } = null!;
     internal static IClientState      ClientState      { get; set; } = null!;
     internal static ICondition        Condition        { get; set; } = null!;
@@ -24,5 +24,5 @@ internal static class Service
     internal static IGameGui          GameGui          { get; set; } = null!;
     internal static ICommandManager   Commands         { get; set; } = null!;
     internal static IPartyList        Party            { get; set; } = null!;
-    internal static Dalamud.Plugin.Services.ITargetManager Targets { get; set; } = null!;
+    internal static ITargetManager    Targets          { get; set; } = null!;
 }
