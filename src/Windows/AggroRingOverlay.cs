@@ -66,16 +66,16 @@ public class AggroRingOverlay : Window, IDisposable
         var drawList = ImGui.GetWindowDrawList();
         
         // Draw only threats associated with the currently targeted boss
-        foreach (var (threatPos, radius, yalms) in guardService.CurrentThreats)
+        foreach (var (threatPos, hitboxRadius, yalms) in guardService.CurrentThreats)
         {
             // threatPos holds world X and Z in its X and Y. Only the threat centred within 0.1 of
             // the target is drawn.
             if (MathF.Abs(target.Position.X - threatPos.X) > 0.1f || MathF.Abs(target.Position.Z - threatPos.Y) > 0.1f)
                 continue;
 
-            // The ring edge lies at the recorded aggro yalms plus the radius, e.g. 15 + 5 = 20
-            // world units from the centre.
-            var trueRingRadius = yalms + radius;
+            // The ring edge lies at the recorded aggro yalms plus the hitbox radius, e.g. 15 + 5
+            // = 20 world units from the centre.
+            var trueRingRadius = yalms + hitboxRadius;
             // The target's height is used because threats carry no height.
             DrawWorldCircle(drawList, new Vector3(threatPos.X, target.Position.Y, threatPos.Y), trueRingRadius);
         }
